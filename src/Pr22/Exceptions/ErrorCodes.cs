@@ -1,0 +1,36 @@
+namespace Pr22.Exceptions;
+
+public enum ErrorCodes
+{
+    ENOERR = 0,
+    ENOENT = 2,
+    ENOMEM = 12,
+    EACCES = 13,
+    EFAULT = 14,
+    EBUSY = 16,
+    EEXIST = 17,
+    ENODEV = 19,
+    EINVAL = 22,
+    ERANGE = 34,
+    EDATA = 61,
+    ECOMM = 70,
+    ETIMEDOUT = 110,
+    EOPEN = 4096,
+    ECREAT = 4097,
+    EREAD = 4098,
+    EWRITE = 4099,
+    EFILE = 4100,
+    EINVIMG = 4112,
+    EINVFUNC = 4113,
+    EHWKEY = 4114,
+    EVERSION = 4115,
+    EASSERT = 4116,
+    EDISCON = 4117,
+    EIMGPROC = 4118,
+    EAUTH = 4119,
+    ECAPTURE = 0x20088001,
+    EWEAKDEV = 0x20088005,
+    CERT_EXPIRED = 0x20088030,
+    CERT_REVOKED = 0x20088031,
+    ECHECK = 0x20088032
+}

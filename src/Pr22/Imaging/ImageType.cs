@@ -1,0 +1,9 @@
+namespace Pr22.Imaging;
+
+internal enum ImageType
+{
+    Original,
+    Document,
+    Preview,
+    Finger
+}

@@ -1,0 +1,7 @@
+namespace Pr22.Imaging;
+
+public enum ImpressionType
+{
+    Plain,
+    Rolled
+}

@@ -1,0 +1,8 @@
+namespace Pr22.Imaging;
+
+public enum PagePosition
+{
+    Next,
+    Current,
+    First
+}

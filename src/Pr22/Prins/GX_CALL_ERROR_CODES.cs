@@ -1,0 +1,6 @@
+namespace Pr22.Prins;
+
+internal enum GX_CALL_ERROR_CODES
+{
+    GetError = 268500992
+}

@@ -1,0 +1,6 @@
+namespace Pr22.Prins;
+
+internal struct PR_PARM_PRAPI_GETDEVICEINFO
+{
+    public gxVARIANT DevInfo;
+}

@@ -1,0 +1,14 @@
+namespace Pr22.Prins;
+
+internal struct PR_PARM_PRAPI_GETOCR_V
+{
+    public int Page;
+
+    public int Light;
+
+    public int Type;
+
+    public gxVARIANT Doc;
+
+    public gxVARIANT Params;
+}

@@ -1,0 +1,6 @@
+namespace Pr22.Prins;
+
+internal struct gxHANDLE
+{
+    public int handle;
+}

@@ -1,0 +1,6 @@
+namespace Pr22.Util
+{
+    class NamespaceDoc
+    {
+    }
+}

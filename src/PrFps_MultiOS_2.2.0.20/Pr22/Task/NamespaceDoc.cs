@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+
+namespace Pr22.Task
+{
+	/// <summary>
+	///     Collection of tasks for a reader.
+	/// </summary>
+	/// <remarks>
+	///     Pattern for the multibio tasks of a reader.
+	/// </remarks>
+	[CompilerGenerated]
+	class NamespaceDoc { }
+}

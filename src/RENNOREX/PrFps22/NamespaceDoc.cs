@@ -1,0 +1,6 @@
+namespace Pr22
+{
+    internal class NamespaceDoc
+    {
+    }
+}
