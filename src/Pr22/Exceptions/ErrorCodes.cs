@@ -3,6 +3,7 @@ namespace Pr22.Exceptions;
 public enum ErrorCodes
 {
     ENOERR = 0,
+    ENOCODE = -1,
     ENOENT = 2,
     ENOMEM = 12,
     EACCES = 13,

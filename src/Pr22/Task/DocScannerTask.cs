@@ -30,7 +30,7 @@ namespace Pr22.Task
 		/// <returns>The DocScannerTask to continue building the task.</returns>
 		public DocScannerTask Add(Light light)
 		{
-			if (light == Light.Any)
+			if (light == Light.All)
 				Lights.Clear();
 			Lights.Add((int)light);
 			return this;
@@ -43,7 +43,7 @@ namespace Pr22.Task
 		/// <returns>The DocScannerTask to continue building the task.</returns>
 		public DocScannerTask Del(Light light)
 		{
-			if (light == Light.Any)
+			if (light == Light.All)
 				Lights.Clear();
 			else 
 				Lights.Add(-(int)light);

@@ -1,0 +1,7 @@
+# Builds the library, the stand-in for the native GX system and the tests, then runs the tests.
+test:
+	$(MAKE) -C stubs/gxsd
+	dotnet build src/Pr22.csproj
+	LD_LIBRARY_PATH=$(CURDIR)/stubs/gxsd dotnet test tests/Pr22.Tests.csproj
+
+.PHONY: test

@@ -1,0 +1,8 @@
+using System;
+
+namespace Pr22.Prins;
+
+internal struct LowString
+{
+    public IntPtr indata;
+}
