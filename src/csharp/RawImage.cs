@@ -258,6 +258,10 @@ namespace Pr22.Imaging
         pxf = PixelFormat.BGR;
         break;
       }
+      if (SysString.isLinux) { // Mono reads 24 bpp scan0 data as 32 bpp
+        bmf = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+        pxf = PixelFormat.BGRA;
+      }
       var img = this;
       if (this.Format != pxf)
         img = this.Convert(pxf, 0, 0, 0);
@@ -268,8 +272,13 @@ namespace Pr22.Imaging
       if (img.HRes > 0 && img.VRes > 0)
         result.SetResolution(img.HRes / 39.37f, img.VRes / 39.37f);
 
-      if (SysString.isLinux) // bug in Mono
-        return result;
+      if (SysString.isLinux) { // bug in Mono: Bitmap(Bitmap) spoils the colours; Clone copies the pixels
+        var copy = result.Clone(new System.Drawing.Rectangle(0, 0, rs.Width, rs.Height), bmf);
+        result.Dispose();
+        if (img != this)
+          img.Dispose();
+        return copy;
+      }
       var dup = new System.Drawing.Bitmap(result);
       dup.SetResolution(result.HorizontalResolution, result.VerticalResolution);
       GC.KeepAlive(img);
