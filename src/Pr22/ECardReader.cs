@@ -211,8 +211,8 @@ using Exceptions;
       ApiHandle.SetProperty("rfid/selected_files",fidstring.ToUpper());
       
       ret.FileId=-2;
-      ret=(PR_PARM_PRAPI_GETFILE_START) ApiHandle.Call(537395377,ret);
 	  prapi.CardforRfThread=card;
+      ret=(PR_PARM_PRAPI_GETFILE_START) ApiHandle.Call(537395377,ret);
       return new Task.TaskControl(ApiHandle,ret.ReqId);
     }
   }
