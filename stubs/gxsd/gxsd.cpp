@@ -294,6 +294,12 @@ static std::vector<std::string> device_names(const std::string& filter)
     return names;
 }
 
+int device_index(Module* m)
+{
+    auto same = device_names(m->kind == DEV_FPS ? "FPS" : "PR");   // as the library's GetDeviceList counts
+    return (int)(std::find(same.begin(), same.end(), m->device) - same.begin());
+}
+
 struct PR_PARM_PRAPI_GETDEVICELIST { wchar_t* Filter; wchar_t** Devices; int DevicesCount; };
 struct PR_PARM_PRAPI_USEDEVICE { wchar_t* Device; int Mode; };
 struct PR_PARM_PRAPI_SETEVENTFUNCTION { gx_event_fn Func; void* Param; };
@@ -326,7 +332,7 @@ GX_FUNC(0x2008C001, DEV_NONE, use_device)
     m->device = name;
     m->devpath = devices_dir() + "/" + name;
     m->kind = name.compare(0, 3, "FPS") == 0 ? DEV_FPS : DEV_READER;
-    raise_event(m, 9, (int)(it - all.begin()), 0);   // Connection
+    raise_event(m, 9, device_index(m), 0);   // Connection
     return true;
 }
 

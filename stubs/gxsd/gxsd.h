@@ -96,6 +96,7 @@ struct Module {
 };
 Module* module_of(int handle);                  // nullptr for 0 or an unknown handle
 std::string devices_dir();                      // $GXSD_DEVICES, "" if unset
+int device_index(Module* m);                    // index of the device in use among its kind's devices
 bool file_read(const std::string& path, std::vector<unsigned char>& out);
 bool file_exists(const std::string& path);
 // Raises an event (Events.Event number) when its bit is set in the module's event_filter.
