@@ -1,5 +1,5 @@
 // STAND-IN: not the native GX system. The RFID interface of a document reader of the stand-in libgxsd.so:
-// the cards in the field are the folders <device>/cards/<serial>/ (see /work/shared/STANDIN.md).
+// the cards in the field are the folders <device>/cards/<serial>/ (see gxsd.h and the README).
 #include "gxsd.h"
 #include <algorithm>
 #include <strings.h>
