@@ -5,3 +5,11 @@ test:
 	LD_LIBRARY_PATH=$(CURDIR)/stubs/gxsd dotnet test tests/Pr22.Tests.csproj
 
 .PHONY: test
+
+# Runs the example against the sample devices in stubs/devices.
+example:
+	$(MAKE) -C stubs/gxsd
+	dotnet build examples/Example.csproj
+	GXSD_DEVICES=$(CURDIR)/stubs/devices LD_LIBRARY_PATH=$(CURDIR)/stubs/gxsd mono examples/bin/Debug/net48/Example.exe
+
+.PHONY: example
