@@ -10,7 +10,6 @@ namespace Pr22.Imaging
 	public class FingerImage : IDisposable
 	{
 		private readonly Prins.gxModule ApiHandle;
-		private readonly ImageType Type;
 		private bool Disposed;
 
 		/// <summary>
@@ -31,7 +30,6 @@ namespace Pr22.Imaging
 		internal FingerImage(Prins.gxModule handle, Variant image, FingerPosition position, ImpressionType impression)
 		{
 			ApiHandle = handle;
-			Type = ImageType.Finger;
 			Image = image;
 			Position = position;
 			Impression = impression;
