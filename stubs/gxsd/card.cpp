@@ -5,12 +5,10 @@
 #include <strings.h>
 #include <cstdio>
 #include <cstring>
-#include <dirent.h>
 #include <iterator>
 #include <memory>
 #include <openssl/evp.h>
 #include <sstream>
-#include <sys/stat.h>
 
 enum { EDISCON_ = 4117, ECHECK_ = 0x20088032 };
 enum { STATUS_OK = 0, STATUS_ERROR = 200 };                          // Processing.Status
@@ -133,24 +131,6 @@ static std::string sha256_hex(const std::vector<unsigned char>& data)
     char buf[3];
     for (unsigned i = 0; i < n; i++) { snprintf(buf, sizeof buf, "%02x", md[i]); hex += buf; }
     return hex;
-}
-
-static bool is_dir(const std::string& path)
-{
-    struct stat st;
-    return stat(path.c_str(), &st) == 0 && S_ISDIR(st.st_mode);
-}
-
-static std::vector<std::string> dir_names(const std::string& path)
-{
-    std::vector<std::string> names;
-    if (DIR* d = opendir(path.c_str())) {
-        while (dirent* e = readdir(d))
-            if (e->d_name[0] != '.') names.push_back(e->d_name);
-        closedir(d);
-    }
-    std::sort(names.begin(), names.end());
-    return names;
 }
 
 static std::string cards_dir(Module* m)

@@ -1,12 +1,14 @@
 // STAND-IN: not the native GX system. The entry point gx_call, errors, memory, strings, modules with
 // their properties, and the events of the stand-in libgxsd.so (see gxsd.h).
 #include "gxsd.h"
+#include <algorithm>
 #include <cstdarg>
 #include <cstdio>
 #include <cstdlib>
 #include <cstring>
 #include <cwchar>
 #include <fstream>
+#include <dirent.h>
 #include <iterator>
 #include <sys/stat.h>
 
@@ -143,6 +145,24 @@ bool file_exists(const std::string& path)
     return stat(path.c_str(), &st) == 0;
 }
 
+bool is_dir(const std::string& path)
+{
+    struct stat st;
+    return stat(path.c_str(), &st) == 0 && S_ISDIR(st.st_mode);
+}
+
+std::vector<std::string> dir_names(const std::string& path)
+{
+    std::vector<std::string> names;
+    if (DIR* d = opendir(path.c_str())) {
+        while (dirent* e = readdir(d))
+            if (e->d_name[0] != '.') names.push_back(e->d_name);
+        closedir(d);
+    }
+    std::sort(names.begin(), names.end());
+    return names;
+}
+
 // ---- modules ----
 
 static std::map<int, Module*> modules;
@@ -273,24 +293,13 @@ extern "C" int gx_call(int handle, int function, void* param)
 
 // ---- devices: one folder per connected device in $GXSD_DEVICES ----
 
-#include <algorithm>
-#include <dirent.h>
-
 static std::vector<std::string> device_names(const std::string& filter)
 {
     std::vector<std::string> names;
     std::string dir = devices_dir();
-    DIR* d = dir.empty() ? nullptr : opendir(dir.c_str());
-    if (!d) return names;
-    while (dirent* e = readdir(d)) {
-        std::string n = e->d_name;
-        struct stat st;
-        if (n[0] != '.' && n.compare(0, filter.size(), filter) == 0
-            && stat((dir + "/" + n).c_str(), &st) == 0 && S_ISDIR(st.st_mode))
-            names.push_back(n);
-    }
-    closedir(d);
-    std::sort(names.begin(), names.end());
+    if (dir.empty()) return names;
+    for (auto& n : dir_names(dir))
+        if (n.compare(0, filter.size(), filter) == 0 && is_dir(dir + "/" + n)) names.push_back(n);
     return names;
 }
 

@@ -99,6 +99,8 @@ std::string devices_dir();                      // $GXSD_DEVICES, "" if unset
 int device_index(Module* m);                    // index of the device in use among its kind's devices
 bool file_read(const std::string& path, std::vector<unsigned char>& out);
 bool file_exists(const std::string& path);
+bool is_dir(const std::string& path);
+std::vector<std::string> dir_names(const std::string& path);   // sorted, names starting with '.' left out
 // Raises an event (Events.Event number) when its bit is set in the module's event_filter.
 void raise_event(Module* m, int eventid, int param1, int param2);
 // Raises it whatever the filter says: for trigger_event, which the library sets before the filter bit.
