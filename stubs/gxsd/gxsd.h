@@ -111,6 +111,8 @@ int process_start(Module* m, bool running);
 int process_status(int pid);      // 0 for an unknown process
 // The document reader part's pages: the image variant of a page (0-based) and light, borrowed; nullptr if none.
 gxvar* reader_page_image(Module* m, int page, int light);
+// Power state of the device in use (reader or scanner): 1 awake, 0 suspended.
+int power_state(Module* m);
 
 // ---- function registry -----------------------------------------------------------------------------
 // A handler gets the handle of gx_call and its parameter block; it returns true, or gx_fail(...).

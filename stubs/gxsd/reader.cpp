@@ -227,7 +227,7 @@ GX_FUNC(0, DEV_READER, reader_trigger_event)
     int ev = *(int*)param;
     int p1 = 0;
     if (ev == EV_PRESENCE) p1 = presence(m);
-    else if (ev == EV_POWER) p1 = reader_of(m).awake ? 1 : 0;
+    else if (ev == EV_POWER) p1 = power_state(m);
     else if (ev == EV_CONNECTION) p1 = device_index(m);
     fire_event(m, ev, p1, 0);
     return true;
@@ -416,6 +416,18 @@ GX_FUNC(0x2008C009, DEV_READER, reader_wake_up)
     Module* m = module_of(handle);
     set_power(m, reader_of(m), true);
     return true;
+}
+
+// A fingerprint scanner's Peripherals serve the same user data and power calls.
+static gx_register reg_fps_user_data_info(0x2008005E, DEV_FPS, reader_user_data_info);
+static gx_register reg_fps_read_user_data(0x2008005F, DEV_FPS, reader_read_user_data);
+static gx_register reg_fps_write_user_data(0x20080060, DEV_FPS, reader_write_user_data);
+static gx_register reg_fps_suspend(0x2008C008, DEV_FPS, reader_suspend);
+static gx_register reg_fps_wake_up(0x2008C009, DEV_FPS, reader_wake_up);
+
+int power_state(Module* m)
+{
+    return reader_of(m).awake ? 1 : 0;
 }
 
 GX_FUNC(0x2008C00F, DEV_READER, reader_start_frv_task)
