@@ -110,9 +110,10 @@ GX_FUNC(0x2008003D, DEV_FPS, fps_is_calibrated)
 // trigger_event: the scan events report captures, they have no current state to raise.
 GX_FUNC(0, DEV_FPS, fps_trigger_event)
 {
+    Module* m = module_of(handle);
     int ev = *(int*)param;
     if (ev != EV_SCANFINISHED && ev != EV_IMAGESCANNED && ev != EV_FINGERPOSITIONING)
-        fire_event(module_of(handle), ev, ev == EV_POWER ? power_state(module_of(handle)) : 0, 0);
+        fire_event(m, ev, ev == EV_POWER ? power_state(m) : 0, 0);
     return true;
 }
 
