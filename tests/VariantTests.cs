@@ -45,8 +45,12 @@ namespace Pr22.Tests
             Assert.Equal(0.125, real);
             Assert.Equal("1.5", new Variant(0, 1.5).ToString());
             Assert.Throws<InvalidParameter>(() => new Variant(0, "twelve").ToInt());
-            // A value without a text form reads as an empty string.
+            // A value without a text form reads as an empty string, and so does an empty array.
             Assert.Equal("", new Variant(0, Variant.NullT.Null).ToString());
+            Assert.Equal("", new Variant(0, new byte[0]).ToString());
+            // Text is sized in native characters: one for a character beyond 16 bits.
+            Assert.Equal(3, new Variant(0, "a\U0001F600").Size);
+            Assert.Equal(3, new Variant(0, 1).Update("\U0001F600b").Size);
         }
 
         [Fact]

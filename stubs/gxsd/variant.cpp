@@ -5,7 +5,7 @@
 static size_t data_bytes(int type, int size, int nitems)
 {
     if (type == VT_NULL || type == VT_LIST) return 0;
-    size_t n = (size_t)size * (nitems > 0 ? nitems : 1);
+    size_t n = (size_t)size * (nitems > 0 || (type & 0x40) ? nitems : 1);
     return type == VT_UNICODE ? n * sizeof(wchar_t) : n;
 }
 
