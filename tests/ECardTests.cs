@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Pr22.ECardHandling;
 using Pr22.Exceptions;
 using Pr22.Processing;
@@ -188,6 +190,15 @@ namespace Pr22.Tests
                 Assert.Equal(new[] { "True ReadFinished Com ENOERR", "True ReadFinished DG1 ENOERR", "True ReadFinished Sod ENOERR" },
                     seen.Where(s => s.Contains("ReadFinished")));
                 Assert.DoesNotContain(seen, s => s.Contains("Auth"));
+
+                // Com left out, under a culture whose upper case of "i" is not "I".
+                seen.Clear();
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+                try { pr.Readers[0].StartRead(card, new ECardTask { AuthLevel = AuthLevel.Min }.Add(FileId.All).Del(FileId.Com)).Wait(); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                Assert.Equal(new[] { "True ReadFinished DG1 ENOERR", "True ReadFinished DG2 ENOERR", "True ReadFinished Sod ENOERR" },
+                    seen.Where(s => s.Contains("ReadFinished")));
             }
         }
 

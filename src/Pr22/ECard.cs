@@ -31,6 +31,7 @@ using Exceptions;
 
     ~ECard() {
       try {
+	lowserial.Dispose();
 	if(CertMgr!=null)
 	    CertMgr.Dispose();
 

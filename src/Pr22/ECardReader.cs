@@ -122,8 +122,8 @@ using Exceptions;
       ret.Cards=IntPtr.Zero;
       ret.NCards=0;
 
-      ret=(PR_PARM_PRRFID_GETREADERCARDLIST)ApiHandle.Call(537395386,ret);
-      rn.Dispose();
+      try { ret=(PR_PARM_PRRFID_GETREADERCARDLIST)ApiHandle.Call(537395386,ret); }
+      finally { rn.Dispose(); }
 
       cards.Clear();
       List<string> lst=new List<string>();
@@ -199,16 +199,16 @@ using Exceptions;
       ret.Card=card.lowserial;
 
       string fidstring="";
-      fidstring+=task.AuthLevel.ToString().ToUpper()+" ";
+      fidstring+=task.AuthLevel.ToString().ToUpperInvariant()+" ";
 
       foreach (int fileid in task.Files) {
 		if (fileid <  0) fidstring += "-";
-		File fid = new File(fileid < 0 ? -fileid : fileid);
+		File fid = new File(fileid < 0 ? -fileid & int.MaxValue : fileid);
 		if (fid.Id < 10000) fidstring += fid.ToString() + " ";
 		else fidstring += fid.Id.ToString() + " ";
 		}
 
-      ApiHandle.SetProperty("rfid/selected_files",fidstring.ToUpper());
+      ApiHandle.SetProperty("rfid/selected_files",fidstring.ToUpperInvariant());
       
       ret.FileId=-2;
 	  prapi.CardforRfThread=card;

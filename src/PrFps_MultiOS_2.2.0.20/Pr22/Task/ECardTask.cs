@@ -54,7 +54,7 @@ namespace Pr22.Task
 			if (file.Id == 999)
 				Files.Clear();
 			else 
-				Files.Add(-file.Id);
+				Files.Add(-file.Id | int.MinValue);
 			return this;
 		}
 
