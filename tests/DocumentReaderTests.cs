@@ -66,7 +66,9 @@ namespace Pr22.Tests
 
             var dev = new DocumentReaderDevice();
             Assert.Equal("PR-B", dev.UseDevice(1).DeviceName);
+            Assert.Equal("PR-B", dev.Peripherals.Info.DeviceName);
             Assert.Equal("PR-A", dev.UseDevice("PR-A").DeviceName);
+            Assert.Equal("PR-A", dev.Peripherals.Info.DeviceName);
             Assert.Throws<InvalidParameter>(() => dev.UseDevice(-1));
             Assert.Throws<NoSuchDevice>(() => dev.UseDevice(2));
             Assert.Throws<NoSuchDevice>(() => dev.UseDevice("PR-Z"));
@@ -104,11 +106,12 @@ namespace Pr22.Tests
                 dev.DeviceUpdate += (s, e) => got.Add("update " + e.part);
                 Assert.Equal(new[] { "conn 0", "conn 1", "presence Present", "power 1", "key 0", "update 0" }, got);
 
+                got.Clear();
                 dev.ScanStarted += (s, e) => got.Add("started " + e.Page);
                 dev.DocFrameFound += (s, e) => got.Add("frame " + e.Page);
                 dev.ImageScanned += (s, e) => got.Add("image " + e.Page + " " + e.Light);
                 dev.ScanFinished += (s, e) => got.Add("finished " + e.Page + " " + e.Status);
-                got.Clear();
+                Assert.Empty(got);
                 dev.Scanner.Scan(Lights(Light.White, Light.UV), PagePosition.First);
                 dev.Scanner.Scan(Lights(Light.Infra), PagePosition.Next);
                 Assert.Equal(new[] { "started 0", "frame 0", "image 0 White", "image 0 UV", "finished 0 ENOERR",

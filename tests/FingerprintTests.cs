@@ -48,6 +48,10 @@ namespace Pr22.Tests
             Assert.Throws<NoSuchDevice>(() => dev.UseDevice(2));
             Assert.Throws<NoSuchDevice>(() => dev.UseDevice("FPS-Z"));
             Assert.Equal("FPS-B", dev.UseDevice(1).DeviceName);
+            int connected = -1;
+            dev.Connection += (s, e) => connected = e.DeviceNumber;
+            Assert.Equal(1, connected);
+            Assert.Equal("FPS-B", dev.Peripherals.Info.DeviceName);
             Assert.Equal("FPS-A", dev.UseDevice("FPS-A").DeviceName);
             Assert.Equal("FPS-A", dev.Peripherals.Info.DeviceName);
             Assert.Equal(dev.GetProperty("api_version"), dev.GetVersion('S'));

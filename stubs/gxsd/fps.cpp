@@ -10,7 +10,7 @@ enum { HW_PERIPHERALS = 0, HW_SCANNER = 1 };
 enum { ID_DEVINFO = (int)0xD0200000, ID_HWTYPE = (int)0xD0200009,
        ID_STATLEDLIST = (int)0xD020000A, ID_VERSION = (int)0xD020000D, ID_WINDOWLIST = (int)0xD020000E,
        ID_IMAGE = (int)0xD0100000 };
-enum { EV_SCANFINISHED = 1, EV_IMAGESCANNED = 2, EV_POWER = 8, EV_FINGERPOSITIONING = 11 };
+enum { EV_SCANFINISHED = 1, EV_IMAGESCANNED = 2, EV_POWER = 8, EV_CONNECTION = 9, EV_FINGERPOSITIONING = 11 };
 enum { FINGER_AVAILABLE = 3 };   // Processing.FingerCondition: the only condition that asks for a capture
 enum { FAILURE_MISSING = 16 };   // Processing.FingerPositioningFailure.IsMissing
 
@@ -113,7 +113,7 @@ GX_FUNC(0, DEV_FPS, fps_trigger_event)
     Module* m = module_of(handle);
     int ev = *(int*)param;
     if (ev != EV_SCANFINISHED && ev != EV_IMAGESCANNED && ev != EV_FINGERPOSITIONING)
-        fire_event(m, ev, ev == EV_POWER ? power_state(m) : 0, 0);
+        fire_event(m, ev, ev == EV_POWER ? power_state(m) : ev == EV_CONNECTION ? device_index(m) : 0, 0);
     return true;
 }
 

@@ -601,6 +601,7 @@ namespace Pr22
 		/// <param name="devname">Device name which may be obtained by <code>GetDeviceList</code></param>
 		public DocumentReaderDevice UseDevice(string devname)
 		{
+			Close();
 			PR_PARM_PRAPI_USEDEVICE parms = default(PR_PARM_PRAPI_USEDEVICE);
 			parms.Mode = 2;
 			using (var s = new SysString(devname))

@@ -288,6 +288,7 @@ namespace Pr22
 		/// <returns>Returns itself.</returns>
 		public FingerprintScannerDevice UseDevice(string devname)
 		{
+			Close();
 			Prins.PR_PARM_PRAPI_USEDEVICE UseDeviceParm = default(Prins.PR_PARM_PRAPI_USEDEVICE);
 			using (Prins.SysString device = new Prins.SysString(devname)) {
 				UseDeviceParm.Device = device;
