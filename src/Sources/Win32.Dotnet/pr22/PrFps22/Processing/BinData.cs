@@ -78,6 +78,7 @@ namespace Pr22.Processing
 					{
 						System.Runtime.InteropServices.Marshal.FreeHGlobal(GetDataFormatParm.Buffer);
 						Format.Dispose();
+						ApiHandle.Close();
 					}
 				}
 				return _DataFormat;
