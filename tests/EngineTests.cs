@@ -91,6 +91,11 @@ namespace Pr22.Tests
                 Assert.Equal(Status.Ok, fields[Code(FieldId.ExpiryDate)].Item2);
                 Assert.Equal(Tuple.Create("", Status.Ok), fields[Code(FieldId.PersonalNumber)]);
             }
+            // '<' is no check digit of a filled field: birth date 640817 has the check digit 0
+            using (var dev = new DocumentReaderDevice())
+            using (var page = ScanPage(dev, Line1, "C01X00T478D<<640817<F27083111234567890<<<<78"))
+            using (var doc = page.Analyze(new EngineTask().Add(FieldSource.Mrz, FieldId.All)))
+                Assert.Equal(Status.InvalidChecksum, Fields(doc)[Code(FieldId.BirthDate)].Item2);
         }
 
         [Fact]

@@ -90,7 +90,8 @@ static gxvar* mrz_field(const std::string lines[2], const MrzField& f)
     else value = mrz_text(raw);
     int status = ST_NOCHECKSUM;
     if (f.check >= 0)
-        status = mrz_value(lines[f.line][f.check]) == check_digit(raw) ? ST_OK : ST_INVALIDCHECKSUM;
+        status = (lines[f.line][f.check] == '<' ? raw.find_first_not_of('<') == std::string::npos
+                  : mrz_value(lines[f.line][f.check]) == check_digit(raw)) ? ST_OK : ST_INVALIDCHECKSUM;
     gxvar* field = var_str(SRC_MRZ + f.id, value);
     var_put_child(field, var_int(ID_CHECKSUM, status));
     return field;
