@@ -104,7 +104,7 @@ namespace Pr22.Tests
                 dev.PowerChanged += (s, e) => got.Add("power " + e.State);
                 dev.KeyPressed += (s, e) => got.Add("key " + e.KeyCode);
                 dev.DeviceUpdate += (s, e) => got.Add("update " + e.part);
-                Assert.Equal(new[] { "conn 0", "conn 1", "presence Present", "power 1", "key 0", "update 0" }, got);
+                Assert.Equal(new[] { "conn 1", "presence Present", "power 1" }, got);
 
                 got.Clear();
                 dev.ScanStarted += (s, e) => got.Add("started " + e.Page);

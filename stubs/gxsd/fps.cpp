@@ -107,13 +107,12 @@ GX_FUNC(0x2008003D, DEV_FPS, fps_is_calibrated)
     return true;
 }
 
-// trigger_event: the scan events report captures, they have no current state to raise.
+// trigger_event: a scanner's state is its power and its connection; it detects no document.
 GX_FUNC(0, DEV_FPS, fps_trigger_event)
 {
     Module* m = module_of(handle);
     int ev = *(int*)param;
-    if (ev != EV_SCANFINISHED && ev != EV_IMAGESCANNED && ev != EV_FINGERPOSITIONING)
-        fire_event(m, ev, ev == EV_POWER ? power_state(m) : ev == EV_CONNECTION ? device_index(m) : 0, 0);
+    fire_event(m, ev, ev == EV_POWER ? power_state(m) : ev == EV_CONNECTION ? device_index(m) : 0, 0);
     return true;
 }
 

@@ -256,15 +256,13 @@ static bool call(int handle, int function, void* param)
         if (!m) return gx_fail(EINVAL_, "SetModuleProperty: invalid handle %d", handle);
         std::string name = utf8(p->name), value = utf8(p->value);
         if (name == "trigger_event") {
-            // Raise the event(s) once at once: a part that knows the current state registers the
-            // function "trigger_event" (code 0) for its device; the others go out with zero parameters.
+            // Raise the event(s) that have a current state (presence, power, connection) once at once: the
+            // part of the device in use registers the function "trigger_event" (code 0) that knows it.
+            // The other events report work done, and with no device in use there is no state to raise.
             unsigned mask = (unsigned)atoi(value.c_str());
             auto it = registry().find(((long long)m->kind << 32) | 0u);
-            for (int ev = 0; ev < 32; ev++) {
-                if (!(mask & (1u << ev))) continue;
-                if (it != registry().end()) it->second(handle, &ev);
-                else fire_event(m, ev, 0, 0);
-            }
+            for (int ev : {6, 8, 9})   // PresenceDetection, Power, Connection
+                if ((mask & (1u << ev)) && it != registry().end()) it->second(handle, &ev);
             return true;
         }
         m->props[name] = value;

@@ -128,7 +128,7 @@ struct gx_register {
     static bool name(int handle, void* param)
 // Called with the module when its device changes or it closes, so each part drops its state.
 // Setting the property trigger_event runs the function registered under code 0 for the device's kind,
-// with param pointing to the int event number; without one the event is fired with zero parameters.
+// with param pointing to the int event number of a state event (presence, power, connection).
 struct gx_on_release {
     gx_on_release(void (*fn)(Module*));
 };

@@ -225,7 +225,6 @@ GX_FUNC(0, DEV_READER, reader_trigger_event)
 {
     Module* m = module_of(handle);
     int ev = *(int*)param;
-    if (ev == EV_SCANSTARTED || ev == EV_DOCFRAME || ev == EV_IMAGESCANNED || ev == EV_SCANFINISHED) return true;
     int p1 = 0;
     if (ev == EV_PRESENCE) p1 = presence(m);
     else if (ev == EV_POWER) p1 = power_state(m);
