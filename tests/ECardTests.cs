@@ -156,6 +156,8 @@ namespace Pr22.Tests
                         { ((FieldReference)AuthProcess.Passive).Code, Status.Error },
                         { ((FieldReference)AuthProcess.InitTerminal).Code, Status.Ok } }, found);
                 }
+                // The card "0422" offers no authentication.
+                Assert.Throws<InvalidParameter>(() => pr.Readers[0].ConnectCard(1).Authenticate(AuthProcess.InitTerminal, null, 0));
             }
         }
 
@@ -173,7 +175,7 @@ namespace Pr22.Tests
                 pr.ReadBegin += (s, e) => seen.Add((e.Card == card) + " ReadBegin " + e.FileId);
                 pr.ReadFinished += (s, e) => seen.Add((e.Card == card) + " ReadFinished " + e.FileId + " " + e.Result);
                 pr.FileChecked += (s, e) => seen.Add((e.Card == card) + " FileChecked " + e.FileId + " " + e.Result);
-                seen.Clear();
+                Assert.Empty(seen);
 
                 var task = new ECardTask { AuthLevel = AuthLevel.Opt }.Add(FileId.GeneralData).Add(File.DG(2)).Add(File.DG(9));
                 pr.Readers[0].StartRead(card, task).Wait();

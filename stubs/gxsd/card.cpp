@@ -432,6 +432,9 @@ GX_FUNC(537395342, DEV_READER, init_terminal_auth)
     auto* p = (PR_PARM_PRAPI_TA*)param;
     Card c;
     if (!card_of(handle, p->Card, c)) return false;
+    auto list = card_auths(c);
+    if (std::find(list.begin(), list.end(), AUTH_INITTERMINAL) == list.end())
+        return gx_fail(EINVAL_, "card '%s' offers no authentication %d", c.serial.c_str(), AUTH_INITTERMINAL);
     auto data = challenge(c);
     authenticate(c, AUTH_INITTERMINAL, "");
     p->Data = gx_malloc(data.size());
