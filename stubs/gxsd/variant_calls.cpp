@@ -212,7 +212,7 @@ static bool numbers(const gxvar* v, std::vector<long long>& ints, std::vector<do
             default: x = *(const long long*)d; break;
         }
         ints.push_back(real ? (long long)r : x);
-        reals.push_back(real ? r : (double)x);
+        reals.push_back(real ? r : base == VT_UINT ? (double)(unsigned long long)x : (double)x);
     }
     return true;
 }
