@@ -170,6 +170,10 @@ namespace Pr22.Tests
                 Assert.Equal(Pixel(gray, 1, 2), fromGray.GetPixel(1, 2));
                 Assert.Equal(System.Drawing.Imaging.PixelFormat.Format32bppArgb, fromRgba.PixelFormat);
                 Assert.Equal(Mark, fromRgba.GetPixel(1, 2));
+                // The resolution in dots per metre is rounded, not cut.
+                bm.SetResolution(96, 72);
+                using (var img96 = new RawImage().FromBitmap(bm))
+                    Assert.Equal((3780, 2835), (img96.HRes, img96.VRes));
             }
         }
 

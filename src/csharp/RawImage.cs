@@ -298,8 +298,8 @@ namespace Pr22.Imaging
       Marshal.Copy(bmInfo.Scan0, data, 0, data.Length);
       bm.UnlockBits(bmInfo);
       this.Load(data, true);
-      Marshal.WriteInt32(this.pimage, 28 + IntPtr.Size, (int)(bm.HorizontalResolution * 39.37f));
-      Marshal.WriteInt32(this.pimage, 32 + IntPtr.Size, (int)(bm.VerticalResolution * 39.37f));
+      Marshal.WriteInt32(this.pimage, 28 + IntPtr.Size, (int)(bm.HorizontalResolution * 39.37f + 0.5f));
+      Marshal.WriteInt32(this.pimage, 32 + IntPtr.Size, (int)(bm.VerticalResolution * 39.37f + 0.5f));
 
       return this;
     }
