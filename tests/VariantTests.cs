@@ -46,6 +46,7 @@ namespace Pr22.Tests
             Assert.Equal("1.5", new Variant(0, 1.5).ToString());
             Assert.Equal(18446744073709551615.0, new Variant(0, ulong.MaxValue).ToDouble());
             Assert.Throws<InvalidParameter>(() => new Variant(0, "twelve").ToInt());
+            Assert.Equal(1000, new Variant(0, "1e3").ToInt());
             // A value without a text form reads as an empty string, and so does an empty array.
             Assert.Equal("", new Variant(0, Variant.NullT.Null).ToString());
             Assert.Equal("", new Variant(0, new byte[0]).ToString());

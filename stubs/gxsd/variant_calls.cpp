@@ -239,7 +239,9 @@ GX_FUNC(0x10040008, DEV_NONE, convert_variant)
             char* end = nullptr;
             double r = strtod(s.c_str(), &end);
             if (s.empty() || *end) return gx_fail(EINVAL_, "Convert: '%s' is not a number", s.c_str());
-            ints.assign(1, p->type == VT_UINT ? (long long)strtoull(s.c_str(), nullptr, 10) : strtoll(s.c_str(), nullptr, 10));
+            char* iend = nullptr;
+            long long i = p->type == VT_UINT ? (long long)strtoull(s.c_str(), &iend, 10) : strtoll(s.c_str(), &iend, 10);
+            ints.assign(1, *iend ? (long long)r : i);   // "1e3", "0x10", "12.5": the number that strtod read
             reals.assign(1, r);
         }
         else if (!isnum || ints.empty()) return gx_fail(EINVAL_, "Convert: type 0x%X is not a number", v->type);
