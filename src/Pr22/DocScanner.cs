@@ -57,7 +57,7 @@ namespace Pr22
       var param = new PR_PARM_PRAPI_GETLIGHTMASK();
       param.WindowId = ((windowId + 1) << 24);
       param.LightId = light;
-      param = (PR_PARM_PRAPI_GETLIGHTMASK)this.ApiHandle.Call(537395265, param);
+      param = (PR_PARM_PRAPI_GETLIGHTMASK)this.ApiHandle.Call((int)ApiCallCodes.GetLightMask, param);
       return param.LightMask;
     }
     private void SetPageLight( DocScannerTask param, PagePosition position )
@@ -79,7 +79,7 @@ namespace Pr22
         if (position == PagePosition.First)
           mask |= 0x20000000;
         Marshal.WriteInt32(func.Lights, mask);
-        this.ApiHandle.Call(537395262, func);
+        this.ApiHandle.Call((int)ApiCallCodes.SetPageLight, func);
       }
       finally {
         Marshal.FreeHGlobal(func.Lights);
@@ -89,7 +89,7 @@ namespace Pr22
     public Page Scan( DocScannerTask task, PagePosition pos )
     {
       this.SetPageLight(task, pos);
-      this.ApiHandle.Call(537395213, null);
+      this.ApiHandle.Call((int)ApiCallCodes.Scan, null);
       int pageindex = this.ApiHandle.GetIntProperty("act_page");
       return this.GetPage(pageindex);
     }
@@ -101,7 +101,7 @@ namespace Pr22
       parm2.Page = 0;
       parm2.Light = 0;
       parm2.Type = 2;
-      parm2 = (PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call(537395330, parm2);
+      parm2 = (PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call((int)ApiCallCodes.GetImageV, parm2);
       using (var img_V = new Variant(parm2.Img))
         return img.FromVariant(img_V);
     }
@@ -110,7 +110,7 @@ namespace Pr22
     {
       var doc = new PR_PARM_PRAPI_GETDOCUMENTROOT_V();
       doc.Document._variant = default(IntPtr);
-      doc = (PR_PARM_PRAPI_GETDOCUMENTROOT_V)this.ApiHandle.Call(537395313, doc);
+      doc = (PR_PARM_PRAPI_GETDOCUMENTROOT_V)this.ApiHandle.Call((int)ApiCallCodes.GetDocRootV, doc);
       var pagevar1 = new Variant(doc.Document).GetChild(1, 0)[pageindex];
 
       return new Page(this.ApiHandle, pageindex, pagevar1);
@@ -121,7 +121,7 @@ namespace Pr22
       this.SetPageLight(task, pos);
       var thread = new PR_PARM_PRAPI_SCAN_START();
       thread.ReqId = 0;
-      thread = (PR_PARM_PRAPI_SCAN_START)this.ApiHandle.Call(537395214, thread);
+      thread = (PR_PARM_PRAPI_SCAN_START)this.ApiHandle.Call((int)ApiCallCodes.ScanStart, thread);
       return new TaskControl(this.ApiHandle, thread.ReqId);
     }
     
@@ -129,7 +129,7 @@ namespace Pr22
     {
       var param = new cmPROCESS();
       param.ProcessId = task.task;
-      param = (cmPROCESS)this.ApiHandle.Call(537444367, param);
+      param = (cmPROCESS)this.ApiHandle.Call((int)CommonCallCodes.StartFrvTask, param);
       return new TaskControl(this.ApiHandle, param.ProcessId);
     }
 
@@ -137,14 +137,14 @@ namespace Pr22
     {
       PR_PARM_PRAPI_RESETDOCUMENT doc = new PR_PARM_PRAPI_RESETDOCUMENT();
       doc.lastpage = 0;
-      this.ApiHandle.Call(537395376, doc);
+      this.ApiHandle.Call((int)ApiCallCodes.ResetDocument, doc);
     }
 
     public void CleanUpLastPage()
     {
       PR_PARM_PRAPI_RESETDOCUMENT doc = new PR_PARM_PRAPI_RESETDOCUMENT();
       doc.lastpage = 1;
-      this.ApiHandle.Call(537395376, doc);
+      this.ApiHandle.Call((int)ApiCallCodes.ResetDocument, doc);
     }
 
     public Document LoadDocument( BinData document )
@@ -154,7 +154,7 @@ namespace Pr22
       doc.Buffer = Marshal.AllocHGlobal(doc.BufLen);
       try {
         Marshal.Copy(document.RawData, 0, doc.Buffer, doc.BufLen);
-        doc = (PR_PARM_PRAPI_LOADDOCUMENTFROMMEM)this.ApiHandle.Call(537395383, doc);
+        doc = (PR_PARM_PRAPI_LOADDOCUMENTFROMMEM)this.ApiHandle.Call((int)ApiCallCodes.LoadDocumentFromMem, doc);
       }
       finally {
         Marshal.FreeHGlobal(doc.Buffer);
@@ -174,7 +174,7 @@ namespace Pr22
         this.ApiHandle = handle;
         var func = new PR_PARM_PRAPI_GETDEVICEINFO();
         func.DevInfo._variant = default(IntPtr);
-        func = (PR_PARM_PRAPI_GETDEVICEINFO)this.ApiHandle.Call(537444355, func);
+        func = (PR_PARM_PRAPI_GETDEVICEINFO)this.ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, func);
         this.Info = new Variant(func.DevInfo).GetItemByPath("L/V=" + 1);
       }
 
@@ -225,7 +225,7 @@ namespace Pr22
         var parms = new PR_PARM_PRAPI_ISCALIBRATED();
         parms.WindowId = (objectWindow + 1) << 24;
         try {
-          parms = (PR_PARM_PRAPI_ISCALIBRATED)this.ApiHandle.Call(537395261, parms);
+          parms = (PR_PARM_PRAPI_ISCALIBRATED)this.ApiHandle.Call((int)ApiCallCodes.IsCalibrated, parms);
         }
         catch (EntryNotFound) {
           return false;

@@ -470,10 +470,6 @@ namespace Pr22
 
 		#region Class members
 
-		private const int PT_PARM_PRAPI_GETDEVICELIST = 537444352;
-		private const int PT_PARM_PRAPI_USEDEVICE = 537444353;
-		private const int PT_PARM_PRAPI_SETEVENTFUNCTION = 537444354;
-		private const int PT_PARM_PRAPI_GETDEVICEINFO = 537444355;
 		private const int PT_PARM_GX_GLOBALREALLOC = 268566528;
 		private const int PR_PRINS_APPLICATION_INFO_NAME = -803209215;
 
@@ -558,7 +554,7 @@ namespace Pr22
 			ddl.DevicesCount = 0;
 
 			gxModule api = new gxModule("prapi", "default");
-			ddl = (PR_PARM_PRAPI_GETDEVICELIST)api.Call(PT_PARM_PRAPI_GETDEVICELIST, ddl);
+			ddl = (PR_PARM_PRAPI_GETDEVICELIST)api.Call((int)CommonCallCodes.GetDeviceList, ddl);
 			s.Dispose();
 
 			// now copy the data
@@ -607,7 +603,7 @@ namespace Pr22
 			using (var s = new SysString(devname))
 			{
 				parms.Device = s;
-				ApiHandle.Call(PT_PARM_PRAPI_USEDEVICE, parms);
+				ApiHandle.Call((int)CommonCallCodes.UseDevice, parms);
 			}
 			return this;
 		}
@@ -626,7 +622,7 @@ namespace Pr22
 				{
 					PR_PARM_PRAPI_GETDEVICEINFO parms = default(PR_PARM_PRAPI_GETDEVICEINFO);
 					parms.DevInfo._variant = IntPtr.Zero;
-					parms = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call(PT_PARM_PRAPI_GETDEVICEINFO, parms);
+					parms = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, parms);
 
 					var root = new Variant(parms.DevInfo);
 					return root[0].ToString();
@@ -702,7 +698,7 @@ namespace Pr22
 				PR_PARM_PRAPI_USEDEVICE parms = default(PR_PARM_PRAPI_USEDEVICE);
 				parms.Device.indata = IntPtr.Zero;
 				parms.Mode = 0;
-				ApiHandle.Call(PT_PARM_PRAPI_USEDEVICE, parms);
+				ApiHandle.Call((int)CommonCallCodes.UseDevice, parms);
 			}
 		}
 
@@ -805,7 +801,7 @@ namespace Pr22
 
 					PR_PARM_PRAPI_GETDEVICEINFO parms = default(PR_PARM_PRAPI_GETDEVICEINFO);
 					parms.DevInfo._variant = IntPtr.Zero;
-					parms = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call(PT_PARM_PRAPI_GETDEVICEINFO, parms);
+					parms = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, parms);
 
 					Variant root = new Variant(parms.DevInfo)[0];
 
@@ -882,7 +878,7 @@ namespace Pr22
 			PR_PARM_PRAPI_SETEVENTFUNCTION parms = default(PR_PARM_PRAPI_SETEVENTFUNCTION);
 			parms.Func = Marshal.GetFunctionPointerForDelegate(eventFunction);
 			parms.Param = IntPtr.Zero;	// who cares...
-			ApiHandle.Call(PT_PARM_PRAPI_SETEVENTFUNCTION, parms);
+			ApiHandle.Call((int)CommonCallCodes.SetEventFunction, parms);
 		}
 
 		#endregion Methods

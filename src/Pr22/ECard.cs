@@ -82,7 +82,7 @@ using Exceptions;
       if(isMS) return;
       PR_PARM_PRAPI_RFIDCARD c=new PR_PARM_PRAPI_RFIDCARD();
       c.Card=lowserial;
-      ApiHandle.Call(537395320,c);
+      ApiHandle.Call((int)ApiCallCodes.DisconnectRfidCard,c);
     }
 
     ///<summary>A list of applications with enumerable content.</summary>
@@ -95,7 +95,7 @@ using Exceptions;
 	ret.nApps=0;
 	ret.Apps=IntPtr.Zero;
 
-	ret=(PR_PARM_PRAPI_GET_APPLICATIONS)ApiHandle.Call(537395374,ret);
+	ret=(PR_PARM_PRAPI_GET_APPLICATIONS)ApiHandle.Call((int)ApiCallCodes.GetApplications,ret);
 	for(int i=0;i<ret.nApps;i++)
 	  lst.Add((Application)Marshal.ReadInt32(ret.Apps,(i*4)));
 				
@@ -118,7 +118,7 @@ using Exceptions;
 	ret.nFiles=0;
 	ret.Files=IntPtr.Zero;
 
-	ret=(PR_PARM_PRAPI_GET_FILES)ApiHandle.Call(537395387,ret);
+	ret=(PR_PARM_PRAPI_GET_FILES)ApiHandle.Call((int)ApiCallCodes.GetFileList,ret);
 	for(int i=0;i<ret.nFiles;i++)
 	  lst.Add(new File(Marshal.ReadInt32(ret.Files,(i*4))));
 				
@@ -138,7 +138,7 @@ using Exceptions;
       ret.SData=0;
       ret.FileId=fileId.Id;
 
-      ret=(PR_PARM_PRAPI_GETRFIDFILE)ApiHandle.Call(537395273,ret);
+      ret=(PR_PARM_PRAPI_GETRFIDFILE)ApiHandle.Call((int)ApiCallCodes.GetRfidFile,ret);
 
       byte[] data=new byte[ret.SData];
       if(ret.SData!=0)
@@ -156,7 +156,7 @@ using Exceptions;
       PR_PARM_PRAPI_CHECKRFIDFILEHASH par=new PR_PARM_PRAPI_CHECKRFIDFILEHASH();
       par.Card=lowserial;
       par.FileId=fileId.Id;
-      try {ApiHandle.Call(537395328,par); }
+      try {ApiHandle.Call((int)ApiCallCodes.CheckFileHash,par); }
       catch(Exceptions.General) { return false; }
       return true;
     }
@@ -167,7 +167,7 @@ using Exceptions;
       ret.Card=lowserial;
       ret.ForceNext=forceNext ? 1 : 0;
       
-      ret=(PR_PARM_PRAPI_GETNEXTAUTHENTICATION)ApiHandle.Call(537395359,ret);
+      ret=(PR_PARM_PRAPI_GETNEXTAUTHENTICATION)ApiHandle.Call((int)ApiCallCodes.GetNextAuth,ret);
 
       return (AuthProcess)ret.ProcessName;
     }
@@ -182,7 +182,7 @@ using Exceptions;
 		PR_PARM_PRAPI_TA ret=new PR_PARM_PRAPI_TA();
 		ret.Card=lowserial; ret.Data=IntPtr.Zero; ret.Sdata=0;
 
-		ret=(PR_PARM_PRAPI_TA)ApiHandle.Call(537395342,ret);
+		ret=(PR_PARM_PRAPI_TA)ApiHandle.Call((int)ApiCallCodes.InitTerminalAuth,ret);
 
 		byte[] data=new byte[ret.Sdata];
 		Marshal.Copy(ret.Data,data,0,ret.Sdata);
@@ -215,7 +215,7 @@ using Exceptions;
 		Marshal.WriteIntPtr(par.AuthData,addData.indata);
       }
       try {
-		ApiHandle.Call(537395370,par);
+		ApiHandle.Call((int)ApiCallCodes.DoAuth,par);
       }
       finally {
 		Marshal.FreeHGlobal(par.AuthData);
@@ -238,7 +238,7 @@ using Exceptions;
 		fidconv.Card=lowserial;
 		fidconv.fid=file.Id;
 	
-		fidconv=(PR_PARM_PRAPI_CONVERTFID)ApiHandle.Call(537395395, fidconv);
+		fidconv=(PR_PARM_PRAPI_CONVERTFID)ApiHandle.Call((int)ApiCallCodes.ConvertFid, fidconv);
       
 		return new File(fidconv.fid);
     }
@@ -250,7 +250,7 @@ using Exceptions;
       PR_PARM_PRAPI_GETAUTHRESULT par=new PR_PARM_PRAPI_GETAUTHRESULT();
       par.card=this.lowserial;
 
-      par=(PR_PARM_PRAPI_GETAUTHRESULT)ApiHandle.Call(537395396,par);
+      par=(PR_PARM_PRAPI_GETAUTHRESULT)ApiHandle.Call((int)ApiCallCodes.GetAuthResult,par);
 
       return new Document(ApiHandle, new Variant(par.doc));
     }
@@ -299,7 +299,7 @@ using Exceptions;
 
 	using(SysString ser=new SysString(this.CardSerial)) 	{
 	  ret.Card=ser;
-	  ret=(PR_PARM_PRAPI_GETRFIDCARDINFO)ApiHandle.Call(537395334,ret);
+	  ret=(PR_PARM_PRAPI_GETRFIDCARDINFO)ApiHandle.Call((int)ApiCallCodes.GetRfidCardInfo,ret);
 	}
 
 	if(Info!=null) Info.Leave();

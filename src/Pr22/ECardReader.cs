@@ -122,7 +122,7 @@ using Exceptions;
       ret.Cards=IntPtr.Zero;
       ret.NCards=0;
 
-      try { ret=(PR_PARM_PRRFID_GETREADERCARDLIST)ApiHandle.Call(537395386,ret); }
+      try { ret=(PR_PARM_PRRFID_GETREADERCARDLIST)ApiHandle.Call((int)ApiCallCodes.GetReaderCardList,ret); }
       finally { rn.Dispose(); }
 
       cards.Clear();
@@ -151,7 +151,7 @@ using Exceptions;
       using(SysString card=new SysString(ret.Serial))
 		{
 		  conpar.Card=card;
-		  ApiHandle.Call(537395318,conpar);
+		  ApiHandle.Call((int)ApiCallCodes.ConnectRfidCard,conpar);
 		}
       return ret;
     }
@@ -164,7 +164,7 @@ using Exceptions;
 		{
 		  op.Device=rn;
 		  op.Devinfo=IntPtr.Zero;
-		  ApiHandle.Call(537395393,op);
+		  ApiHandle.Call((int)ApiCallCodes.OpenCardReader,op);
 		}
       Opened=true;
     }
@@ -177,7 +177,7 @@ using Exceptions;
 		{
 		  op.Device=rn;
 		  op.Devinfo=IntPtr.Zero;
-		  ApiHandle.Call(537395394,op);
+		  ApiHandle.Call((int)ApiCallCodes.CloseCardReader,op);
 		}
       Opened=false;
     }
@@ -212,7 +212,7 @@ using Exceptions;
       
       ret.FileId=-2;
 	  prapi.CardforRfThread=card;
-      ret=(PR_PARM_PRAPI_GETFILE_START) ApiHandle.Call(537395377,ret);
+      ret=(PR_PARM_PRAPI_GETFILE_START) ApiHandle.Call((int)ApiCallCodes.GetFileStart,ret);
       return new Task.TaskControl(ApiHandle,ret.ReqId);
     }
   }

@@ -78,7 +78,7 @@ namespace Pr22
 				Smode = (int)mode,
 				Type = 3
 			};
-			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call(537395330, pp);
+			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call((int)FpsApiCallCodes.GetImageV, pp);
 			var img = new Variant(pp.Img);
 			return new FingerImage(ApiHandle, img, position, mode);
 		}
@@ -106,7 +106,7 @@ namespace Pr22
 				Smode = 0,
 				Type = 2
 			};
-			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call(537395330, pp);
+			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call((int)FpsApiCallCodes.GetImageV, pp);
 			using (var v = new Variant(pp.Img))
 				return img.FromVariant(v);
 		}
@@ -145,13 +145,13 @@ namespace Pr22
 				if (rh != 0)
 					pp.FingerList |= 0x20000000;
 				pp.ReqId = 0;
-				pp = (PR_PARM_FPS_CAPTURE)ApiHandle.Call(537395337, pp);
+				pp = (PR_PARM_FPS_CAPTURE)ApiHandle.Call((int)FpsApiCallCodes.CaptureStart, pp);
 				return new TaskControl(ApiHandle, pp.ReqId);
 			}
 			else
 			{
 				var tt = new cmPROCESS {ProcessId = task.task};
-				tt = (cmPROCESS) ApiHandle.Call(537444367, tt);
+				tt = (cmPROCESS) ApiHandle.Call((int)CommonCallCodes.StartFrvTask, tt);
 				return new TaskControl(ApiHandle, tt.ProcessId);
 			}
 		}
@@ -162,7 +162,7 @@ namespace Pr22
 		public void CleanUpData()
 		{
 			var pp = new PR_PARM_PRAPI_RESETDOCUMENT {lastpage = 0};
-			ApiHandle.Call(537395338, pp);
+			ApiHandle.Call((int)FpsApiCallCodes.ResetFingerList, pp);
 		}
 
 		/// <summary>
@@ -178,7 +178,7 @@ namespace Pr22
 			{
 				ApiHandle = handle;
 				var pp = new PR_PARM_PRAPI_GETDEVICEINFO {DevInfo = {_variant = IntPtr.Zero}};
-				pp = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call(537444355, pp);
+				pp = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, pp);
 				Info = new Variant(pp.DevInfo).GetItemByPath("L/V=" + 1);
 			}
 
@@ -242,7 +242,7 @@ namespace Pr22
 				};
 				try
 				{
-					pp = (PR_PARM_PRAPI_ISCALIBRATED)ApiHandle.Call(537395261, pp);
+					pp = (PR_PARM_PRAPI_ISCALIBRATED)ApiHandle.Call((int)FpsApiCallCodes.IsCalibrated, pp);
 				}
 				catch (EntryNotFound)
 				{

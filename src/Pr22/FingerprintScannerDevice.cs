@@ -163,7 +163,7 @@ namespace Pr22
 			Prins.PR_PARM_PRAPI_SETEVENTFUNCTION EventFuncParm = default(Prins.PR_PARM_PRAPI_SETEVENTFUNCTION);
             EventFuncParm.Param = IntPtr.Zero;
             EventFuncParm.Func = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(eventFunction);
-            ApiHandle.Call(537444354, EventFuncParm);
+            ApiHandle.Call((int)Prins.CommonCallCodes.SetEventFunction, EventFuncParm);
         }
 		
 		private void RaiseEvent<TEventArgs>(EventHandler<TEventArgs> ev, TEventArgs args) where TEventArgs : EventArgs
@@ -254,7 +254,7 @@ namespace Pr22
 			Prins.SysString devtype = new Prins.SysString("FPS");
 			GetDeviceListParm.Filter = devtype; GetDeviceListParm.Devices = IntPtr.Zero; GetDeviceListParm.DevicesCount = 0;
 			Prins.gxModule ApiHandle = new Prins.gxModule("prapi","default");
-            GetDeviceListParm = (Prins.PR_PARM_PRAPI_GETDEVICELIST)ApiHandle.Call(537444352, GetDeviceListParm);
+            GetDeviceListParm = (Prins.PR_PARM_PRAPI_GETDEVICELIST)ApiHandle.Call((int)Prins.CommonCallCodes.GetDeviceList, GetDeviceListParm);
 			devtype.Dispose();
 			IntPtr pnt;
             for (int i = 0; i < GetDeviceListParm.DevicesCount; i++)
@@ -293,7 +293,7 @@ namespace Pr22
 			using (Prins.SysString device = new Prins.SysString(devname)) {
 				UseDeviceParm.Device = device;
 				UseDeviceParm.Mode = 2; //async support
-				ApiHandle.Call(537444353, UseDeviceParm);
+				ApiHandle.Call((int)Prins.CommonCallCodes.UseDevice, UseDeviceParm);
 			}
 			return this;
 		}
@@ -307,7 +307,7 @@ namespace Pr22
 					{
 						Prins.PR_PARM_PRAPI_GETDEVICEINFO GetDeviceInfoParm = default(Prins.PR_PARM_PRAPI_GETDEVICEINFO);
 						GetDeviceInfoParm.DevInfo._variant=IntPtr.Zero;
-						GetDeviceInfoParm = (Prins.PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call(537444355,GetDeviceInfoParm);
+						GetDeviceInfoParm = (Prins.PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)Prins.CommonCallCodes.GetDeviceInfo,GetDeviceInfoParm);
 						Util.Variant DeviceInfo = new Util.Variant(GetDeviceInfoParm.DevInfo);
 						return DeviceInfo[0].ToString();
 					}
@@ -349,7 +349,7 @@ namespace Pr22
 				Prins.PR_PARM_PRAPI_USEDEVICE UseDeviceParm = default(Prins.PR_PARM_PRAPI_USEDEVICE);
 	            UseDeviceParm.Device.indata = IntPtr.Zero;
 	            UseDeviceParm.Mode = 0;
-            	ApiHandle.Call(537444353, UseDeviceParm);
+            	ApiHandle.Call((int)Prins.CommonCallCodes.UseDevice, UseDeviceParm);
 			}
 		}
 		

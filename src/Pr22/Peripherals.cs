@@ -109,7 +109,7 @@ namespace Pr22
 			{
 				PR_PARM_PRAPI_GETDEVICEINFO GDI = new PR_PARM_PRAPI_GETDEVICEINFO();
 				GDI.DevInfo._variant = (IntPtr)0;
-				GDI = (PR_PARM_PRAPI_GETDEVICEINFO)handle.Call(0x2008C003, GDI);
+				GDI = (PR_PARM_PRAPI_GETDEVICEINFO)handle.Call((int)CommonCallCodes.GetDeviceInfo, GDI);
 
 				Variant Data = new Variant(GDI.DevInfo);
 				DeviceName = Data[0].ToString();

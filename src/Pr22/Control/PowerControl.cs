@@ -21,7 +21,7 @@ namespace Pr22.Control
 		/// </summary>
 		public void Suspend()
 		{
-			ApiHandle.Call(537444360, null);
+			ApiHandle.Call((int)Prins.CommonCallCodes.Suspend, null);
 		}
         /// <summary>
         /// Wakes the device out of suspend.
@@ -30,7 +30,7 @@ namespace Pr22.Control
         /// </summary>
 		public void WakeUp()
 		{
-			ApiHandle.Call(537444361, null);
+			ApiHandle.Call((int)Prins.CommonCallCodes.WakeUp, null);
 		}
 	}
 }

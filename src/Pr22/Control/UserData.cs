@@ -29,7 +29,7 @@ namespace Pr22.Control
 				NBlocks = 0,
 				SBlock = 0
 			};
-			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call(537395294, pp);
+			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call((int)CommonCallCodes.UserDataInfo, pp);
 			return pp.NBlocks*pp.SBlock;
 		}
 
@@ -44,11 +44,11 @@ namespace Pr22.Control
 				NBlocks = 0,
 				SBlock = 0
 			};
-			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call(537395294, pp);
+			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call((int)CommonCallCodes.UserDataInfo, pp);
 			PR_PARM_PRAPI_READUSERDATA rp = new PR_PARM_PRAPI_READUSERDATA();
 			rp.FirstBlock = 0;
 			rp.NBlocks = pp.NBlocks;
-			rp = (PR_PARM_PRAPI_READUSERDATA)apiHandle.Call(537395295, rp);
+			rp = (PR_PARM_PRAPI_READUSERDATA)apiHandle.Call((int)CommonCallCodes.ReadUserData, rp);
 			var res = new byte[pp.NBlocks * pp.SBlock];
 			Marshal.Copy(rp.Data, res, 0, res.Length);
 			GX_PARM_GLOBALREALLOC pGLOBALREALLOC = new GX_PARM_GLOBALREALLOC();
@@ -69,7 +69,7 @@ namespace Pr22.Control
 				NBlocks = 0,
 				SBlock = 0
 			};
-			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call(537395294, pp);
+			pp = (PR_PARM_PRAPI_GETUSERDATAINFO)apiHandle.Call((int)CommonCallCodes.UserDataInfo, pp);
 			if (data.Length > pp.NBlocks * pp.SBlock)
 				throw new DataOutOfRange("[pr22] data length >" + (pp.NBlocks * pp.SBlock));
 			var wp = new PR_PARM_PRAPI_WRITEUSERDATA
@@ -83,7 +83,7 @@ namespace Pr22.Control
 			Marshal.Copy(ToWrite, 0, wp.Data, ToWrite.Length);
 			try
 			{
-				apiHandle.Call(537395296, wp);
+				apiHandle.Call((int)CommonCallCodes.WriteUserData, wp);
 			}
 			catch (General e)
 			{

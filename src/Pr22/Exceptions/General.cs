@@ -71,7 +71,7 @@ namespace Pr22.Exceptions
 			var param = Marshal.AllocHGlobal(Marshal.SizeOf(gpe));
 			Marshal.StructureToPtr(gpe, param, false);
 
-			var code = (ErrorCodes)GX_CALL.gx_call(0, 268500992, param);
+			var code = (ErrorCodes)GX_CALL.gx_call(0, (int)GX_CALL_ERROR_CODES.GetError, param);
 			gpe = (GX_PARM_GETERROR)Marshal.PtrToStructure(param, typeof(GX_PARM_GETERROR));
 			Marshal.DestroyStructure(param, typeof(GX_PARM_GETERROR));
 			Marshal.FreeHGlobal(param);

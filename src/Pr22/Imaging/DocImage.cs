@@ -116,7 +116,7 @@ namespace Pr22.Imaging
 				GetImageParmV.Page = PageNumber;
                 GetImageParmV.Light = (int)Light;
                 GetImageParmV.Type = (int)Type;
-                GetImageParmV = (Prins.PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call(537395330, GetImageParmV);
+                GetImageParmV = (Prins.PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call((int)ApiCallCodes.GetImageV, GetImageParmV);
 				using (Variant img = new Variant(GetImageParmV.Img)) {
 	                return i.FromVariant(img);
 				}
@@ -157,7 +157,7 @@ namespace Pr22.Imaging
 				GenerateLatentImageParm.Light = (int)Light;
 				GenerateLatentImageParm.Page = PageNumber;
 				GenerateLatentImageParm.Type = (int)Type;
-				GenerateLatentImageParm = (Prins.PR_PARM_PRAPI_DECODELATENTIMAGE)ApiHandle.Call(537395354, GenerateLatentImageParm);
+				GenerateLatentImageParm = (Prins.PR_PARM_PRAPI_DECODELATENTIMAGE)ApiHandle.Call((int)ApiCallCodes.DecodeLatentImage, GenerateLatentImageParm);
 			}
 			RawImage rv = new RawImage();
 			using (Util.Variant img = new Util.Variant(GenerateLatentImageParm.Image)) {
@@ -177,7 +177,7 @@ namespace Pr22.Imaging
 			Parm3.Type = (int)Type;
 			Parm3.Doc._variant = IntPtr.Zero;
 			Parm3.Params = readingParams._variant;
-			Parm3 = (Prins.PR_PARM_PRAPI_GETOCR_V)ApiHandle.Call(537395297, Parm3);
+			Parm3 = (Prins.PR_PARM_PRAPI_GETOCR_V)ApiHandle.Call((int)ApiCallCodes.GetOCRV, Parm3);
 			return new Processing.Document(ApiHandle, new Util.Variant(Parm3.Doc));
 		}
 	}

@@ -87,7 +87,7 @@ namespace Pr22.Imaging
     public bool IsValid()
     {
       try {
-        this.Call(285474838, this.pimage);
+        this.Call((int)GX_CALL_RAWIMAGE_CODES.IsValidImage, this.pimage);
       }
       catch (Exception) {
         return false;
@@ -128,7 +128,7 @@ namespace Pr22.Imaging
       duplicate.Alloc();
       param.target = duplicate.pimage;
       param.source = this.pimage;
-      param = (GX_PARM_DUPLICATEIMAGE)this.Call(285474849, param);
+      param = (GX_PARM_DUPLICATEIMAGE)this.Call((int)GX_CALL_RAWIMAGE_CODES.DuplicateImage, param);
       duplicate.pimage = param.target;
       return duplicate;
     }
@@ -153,7 +153,7 @@ namespace Pr22.Imaging
       param.format = raw ? -1 : 0;
       try {
         Marshal.Copy(buffer, 0, ptrArrayBuffer, buffer.Length);
-        this.Call(285474836, param);
+        this.Call((int)GX_CALL_RAWIMAGE_CODES.LoadRawPixels, param);
       }
       finally {
         Marshal.FreeHGlobal(ptrArrayBuffer);
@@ -189,7 +189,7 @@ namespace Pr22.Imaging
       try {
         Marshal.WriteInt32(psize, 0);
         Marshal.WriteIntPtr(pout, IntPtr.Zero);
-        param = (GX_PARM_SAVEIMAGETOMEM2)Call(285474857, param);
+        param = (GX_PARM_SAVEIMAGETOMEM2)Call((int)GX_CALL_RAWIMAGE_CODES.SaveImage, param);
         int size = Marshal.ReadInt32(param.buflen);
         var data = new byte[size];
         Marshal.Copy(Marshal.ReadIntPtr(param.buffer), data, 0, size);
@@ -212,7 +212,7 @@ namespace Pr22.Imaging
       GX_PARM_IMAGETOVARIANT arg = new GX_PARM_IMAGETOVARIANT();
       arg.pimage = this.pimage;
       arg.varid = varid;
-      arg = (GX_PARM_IMAGETOVARIANT)Call(285474850, arg);
+      arg = (GX_PARM_IMAGETOVARIANT)Call((int)GX_CALL_RAWIMAGE_CODES.ImageToVariant, arg);
 
       var variant = new Variant(arg.variant);
       if (varname != null && varname.Length > 0)
@@ -227,7 +227,7 @@ namespace Pr22.Imaging
         this._UnrefImage();
       arg.variant = source._variant;
       arg.pimage = IntPtr.Zero;  // The new Image
-      arg = (GX_PARM_IMAGEFROMVARIANT)this.Call(285474851, arg);
+      arg = (GX_PARM_IMAGEFROMVARIANT)this.Call((int)GX_CALL_RAWIMAGE_CODES.ImageFromVariant, arg);
 
       this.pimage = arg.pimage;
       GC.KeepAlive(source);
@@ -322,7 +322,7 @@ namespace Pr22.Imaging
     {
       if (pimage != IntPtr.Zero)
         _UnrefImage();
-      this.pimage = (IntPtr)this.Call(285474823, pimage);
+      this.pimage = (IntPtr)this.Call((int)GX_CALL_RAWIMAGE_CODES.AllocImage, pimage);
       return this;
     }
 
@@ -336,7 +336,7 @@ namespace Pr22.Imaging
       param.xsize = xsize;
       param.ysize = ysize;
       param.sline = sline;
-      param = (GX_PARM_CREATEIMAGE)this.Call(285474827, param);
+      param = (GX_PARM_CREATEIMAGE)this.Call((int)GX_CALL_RAWIMAGE_CODES.CreateImage, param);
       this.pimage = param.pimage;
       return this;
     }
@@ -352,7 +352,7 @@ namespace Pr22.Imaging
       param.SLine = sline;
       param.XSize = (xsize != 0) ? xsize : Size.Width;
       param.YSize = (ysize != 0) ? ysize : Size.Height;
-      param = (GX_PARM_CONVERTIMAGE)this.Call(285474828, param);
+      param = (GX_PARM_CONVERTIMAGE)this.Call((int)GX_CALL_RAWIMAGE_CODES.ConvertImage, param);
       img.pimage = param.Dest;
       return img;
     }
@@ -377,12 +377,12 @@ namespace Pr22.Imaging
     }
     private RawImage _RefImage()
     {
-      this.CallNP(285474825, this.pimage);
+      this.CallNP((int)GX_CALL_RAWIMAGE_CODES.RefImage, this.pimage);
       return this;
     }
     private RawImage _UnrefImage()
     {
-      CallNP(285474826, pimage);
+      CallNP((int)GX_CALL_RAWIMAGE_CODES.UnrefImage, pimage);
       this.pimage = IntPtr.Zero;
       return this;
     }

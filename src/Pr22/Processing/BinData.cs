@@ -71,7 +71,7 @@ namespace Pr22.Processing
 					try
 					{
 						System.Runtime.InteropServices.Marshal.Copy(_RawData, 0, GetDataFormatParm.Buffer, GetDataFormatParm.Buflen);
-						GetDataFormatParm = (Prins.PR_PARM_PRAPI_GETDATAFORMAT)ApiHandle.Call(537395402, GetDataFormatParm);
+						GetDataFormatParm = (Prins.PR_PARM_PRAPI_GETDATAFORMAT)ApiHandle.Call((int)Prins.CommonCallCodes.GetDataFormat, GetDataFormatParm);
 						_DataFormat = Format.ToString();
 					}
 					finally

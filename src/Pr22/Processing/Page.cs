@@ -85,7 +85,7 @@ using Util;
 	  System.Runtime.InteropServices.Marshal.WriteInt32(a.Task,i*4,task.Fields[i]);
 
 	a.Tasklen=task.Fields.Count;
-	a=(Prins.PR_PARM_PRAPI_ANALYZE)ApiHandle.Call(537395384,a);
+	a=(Prins.PR_PARM_PRAPI_ANALYZE)ApiHandle.Call((int)Prins.ApiCallCodes.Analyze,a);
       }
       finally {
 	System.Runtime.InteropServices.Marshal.FreeHGlobal(a.Task);

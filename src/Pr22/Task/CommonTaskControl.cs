@@ -17,21 +17,21 @@ namespace Pr22.Task
         {
             cmPROCESS proc = new cmPROCESS();
             proc.ProcessId = pid;
-            ApiHandle.Call(0x2008C006, proc);
+            ApiHandle.Call((int)CommonCallCodes.StopProc, proc);
         }
 
         public override void Wait()
         {
             cmPROCESS proc = new cmPROCESS();
             proc.ProcessId = pid;
-            ApiHandle.Call(0x2008C007, proc);
+            ApiHandle.Call((int)CommonCallCodes.WaitProc, proc);
         }
 
         public override int GetState()
         {
             cmPROCESS proc = new cmPROCESS();
             proc.ProcessId = pid;
-            proc = (cmPROCESS)ApiHandle.Call(0x2008C005, proc);
+            proc = (cmPROCESS)ApiHandle.Call((int)CommonCallCodes.GetProcStatus, proc);
             return proc.Status;
         }
     }

@@ -29,7 +29,7 @@ namespace Pr22.Task
 			}
 
 			var tt = new cmPROCESS { ProcessId = pid };
-			tt = (cmPROCESS)ApiHandle.Call(537444358, tt);
+			tt = (cmPROCESS)ApiHandle.Call((int)CommonCallCodes.StopProc, tt);
 			pid = tt.ProcessId;
 			return this;
 		}
@@ -45,7 +45,7 @@ namespace Pr22.Task
 			}
 
 			var tt = new cmPROCESS { ProcessId = pid };
-			ApiHandle.Call(537444359, tt);
+			ApiHandle.Call((int)CommonCallCodes.WaitProc, tt);
 			pid = 0;
 		}
 
@@ -58,7 +58,7 @@ namespace Pr22.Task
 			try
 			{
 				var tt = new cmPROCESS { ProcessId = pid };
-				tt = (cmPROCESS)ApiHandle.Call(537444357, tt);
+				tt = (cmPROCESS)ApiHandle.Call((int)CommonCallCodes.GetProcStatus, tt);
 				return tt.Status;
 			}
 			catch (General)
