@@ -111,7 +111,7 @@ namespace Pr22
       var doc = new PR_PARM_PRAPI_GETDOCUMENTROOT_V();
       doc.Document._variant = default(IntPtr);
       doc = (PR_PARM_PRAPI_GETDOCUMENTROOT_V)this.ApiHandle.Call((int)ApiCallCodes.GetDocRootV, doc);
-      var pagevar1 = new Variant(doc.Document).GetChild(1, 0)[pageindex];
+      var pagevar1 = new Variant(doc.Document).GetChild((int)VariantId.PageList, 0)[pageindex];
 
       return new Page(this.ApiHandle, pageindex, pagevar1);
     }
@@ -199,7 +199,7 @@ namespace Pr22
 
       public List<Light> GetLights()
       {
-        var lights = this.Info.GetChild(-803209214, 0).ToIntArray();
+        var lights = this.Info.GetChild((int)VariantId.Light, 0).ToIntArray();
         var result = new List<Light>();
         for (int i = 0; i < lights.Length; i++)
           result.Add((Light)lights[i]);
@@ -209,7 +209,7 @@ namespace Pr22
       public string GetVersion( char component )
       {
         try {
-          return Info.GetChild(-803209203, 0).GetListItem(VariantPos.ById((int)component)).ToString();
+          return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById((int)component)).ToString();
         }
         catch (General) {
           return "-";
@@ -235,13 +235,13 @@ namespace Pr22
 
       public System.Drawing.Rectangle GetSize( int objectWindow )
       {
-        var rec = this.Info.GetChild(-803209202, 0)[objectWindow].ToFrame();
+        var rec = this.Info.GetChild((int)VariantId.WindowList, 0)[objectWindow].ToFrame();
         return new System.Drawing.Rectangle(rec.x1, rec.y1, rec.x3 - rec.x1, rec.y3 - rec.y1);
       }
 
       public int GetWindowCount()
       {
-        return this.Info.GetChild(-803209202, 0).NItems;
+        return this.Info.GetChild((int)VariantId.WindowList, 0).NItems;
       }
     }
   }

@@ -471,7 +471,6 @@ namespace Pr22
 		#region Class members
 
 		private const int PT_PARM_GX_GLOBALREALLOC = 268566528;
-		private const int PR_PRINS_APPLICATION_INFO_NAME = -803209215;
 
 		private bool Disposed;
 		private int event_filter;
@@ -812,7 +811,7 @@ namespace Pr22
 							case (int)HWType.RFIDReader:
 							case (int)HWType.ContactReader:
 							{
-								string name = root.GetChildByIndex(i).GetChild(PR_PRINS_APPLICATION_INFO_NAME, 0).ToString();
+								string name = root.GetChildByIndex(i).GetChild((int)VariantId.DeviceId, 0).ToString();
 								_Readers.Add(new ECardReader(ApiHandle, name, root.GetChildByIndex(i)));
 								break;
 							}

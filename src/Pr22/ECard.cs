@@ -309,7 +309,7 @@ using Exceptions;
       /// <summary>The type of the eCard.</summary>
       public string CardType {
 	get {
-	  return(Info.GetChild(-799014911,0).ToString());
+	  return(Info.GetChild((int)VariantId.CardType,0).ToString());
 	}
       }
     }

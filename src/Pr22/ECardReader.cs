@@ -61,7 +61,7 @@ using Exceptions;
 		/// <para>If the given component is not supported, '-' is returned.</para>  
 		/// </summary>
 	public string GetVersion(char component) {
-		try { return Info.GetChild(-803209203, 0).GetListItem(VariantPos.ById(component)).ToString(); }
+		try { return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById(component)).ToString(); }
 		catch (Pr22.Exceptions.General)  { return "-"; }
 	}
     }

@@ -216,7 +216,7 @@ namespace Pr22
 			{
 				try
 				{
-					return Info.GetChild(-803209203, 0).GetListItem(VariantPos.ById((int)component)).
+					return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById((int)component)).
 						ToString();
 				}
 				catch (General)
@@ -258,13 +258,13 @@ namespace Pr22
 			/// <returns>The rectangle of the window size.</returns>
 			public Rectangle GetSize(int objectWindow)
 			{
-				var frame = Info.GetChild(-803209202, 0)[objectWindow].ToFrame();
+				var frame = Info.GetChild((int)VariantId.WindowList, 0)[objectWindow].ToFrame();
 				return new Rectangle(frame.x1, frame.y1, frame.x3 - frame.x1, frame.y3 - frame.y1);
 			}
 
 			int GetWindowCount()
 			{
-				return Info.GetChild(-803209202, 0).NItems;
+				return Info.GetChild((int)VariantId.WindowList, 0).NItems;
 
 			}
 		}

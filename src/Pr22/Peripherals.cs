@@ -77,7 +77,7 @@ namespace Pr22
 
 				try
 				{
-					int[] _Colors = Info.ToVariant().GetChild(-803209206, 0).ToIntArray();
+					int[] _Colors = Info.ToVariant().GetChild((int)VariantId.StatledList, 0).ToIntArray();
 					for (int ix = 0; ix < _Colors.Length; ix++)
 						_Leds.Add(new StatusLed(ApiHandle, (StatusLed.Color)_Colors[ix], 1 << ix));
 				}

@@ -40,7 +40,7 @@ namespace Pr22.Imaging
             ApiHandle = handle;
             Type = ImageType.Original;
             Image = image.Ref();
-            Light = (Light)Image.GetChild(-803209214, 0).ToInt();
+            Light = (Light)Image.GetChild((int)VariantId.Light, 0).ToInt();
             this.PageNumber = pageNumber;
         }
 		
@@ -56,7 +56,7 @@ namespace Pr22.Imaging
             ApiHandle = handle;
             Type = imageType;
             Image = image.Ref();
-            Light = (Light)Image.GetChild(-803209214, 0).ToInt();
+            Light = (Light)Image.GetChild((int)VariantId.Light, 0).ToInt();
             this.PageNumber = pageNumber;
         }
 
@@ -140,7 +140,7 @@ namespace Pr22.Imaging
 		/// <returns>A <c>Page</c> instance from the <c>Pr22.Processing</c> namespace containing the image.</returns>
         public Page ToPage()
         {
-			Variant ImgList = new Variant(-804257791, Variant.ListT.List);
+			Variant ImgList = new Variant((int)VariantId.ImageList, Variant.ListT.List);
 			ImgList.AddListItem(Image);
             return new Page(ApiHandle, PageNumber, ImgList);
         }

@@ -42,10 +42,10 @@ using Util;
 
     //// <summary>Deletes all images for the given light from the Page.</summary>
     public Page Del(Imaging.Light light) {
-      Variant img=new Variant(-804257791,Variant.ListT.List);
+      Variant img=new Variant((int)VariantId.ImageList,Variant.ListT.List);
 
       for(int i=0;i<ImageList.NItems;i++)
-		if(ImageList[i].GetChild(-803209214,0).ToInt()!=(int)light)
+		if(ImageList[i].GetChild((int)VariantId.Light,0).ToInt()!=(int)light)
 		  img.AddListItem(ImageList[i]);
 
       ImageList=img;
@@ -57,7 +57,7 @@ using Util;
       int i=0;
 
       for(;i<ImageList.NItems;i++)
-		if(ImageList[i].GetChild(-803209214,0).ToInt()==(int)light)
+		if(ImageList[i].GetChild((int)VariantId.Light,0).ToInt()==(int)light)
 		  break;
 
       if(ImageList.NItems<=i) throw new Exceptions.EntryNotFound("[pr22] (light)");
