@@ -76,7 +76,7 @@ namespace Pr22.Processing
 		{
 			get
 			{
-				if (Code >= 4194304)
+				if (Code >= (int)FieldSource.ECard)
 					return FieldSource.ECard;
 				else
 					return (FieldSource) ((Code/1000)*1000);
@@ -90,7 +90,7 @@ namespace Pr22.Processing
 		{
 			get
 			{
-				if (Code > 4194304)
+				if (Code > (int)FieldSource.ECard)
 				{
 					switch (Code)
 					{
@@ -110,13 +110,13 @@ namespace Pr22.Processing
 				}
 				switch (Code)
 				{
-					case 2551:
+					case (int)FieldId.DullCheck:
 						return FieldId.DullCheck;
-					case 2500:
+					case (int)FieldId.CompositeVizAuth:
 						return FieldId.CompositeVizAuth;
-					case 2553:
+					case (int)FieldId.SecurityFibres:
 						return FieldId.SecurityFibres;
-					case 1551:
+					case (int)FieldId.B900:
 						return FieldId.B900;
 					default:
 						return (FieldId)((Code - (int)Source) % 1000);

@@ -26,7 +26,7 @@ namespace Pr22.Task
 		/// <returns>The ECardTask to continue building the task.</returns>
 		public ECardTask Add(File file)
 		{
-			if (file.Id == 999)
+			if (file.Id == (int)FileId.All)
 				Files.Clear();
 			Files.Add(file.Id);
 			return this;
@@ -51,7 +51,7 @@ namespace Pr22.Task
 		/// <returns>The ECardTask to continue building the task.</returns>
 		public ECardTask Del(File file)
 		{
-			if (file.Id == 999)
+			if (file.Id == (int)FileId.All)
 				Files.Clear();
 			else 
 				Files.Add(-file.Id | int.MinValue);
