@@ -97,12 +97,12 @@ namespace Pr22
     public RawImage GetPreview()
     {
       var img = new RawImage();
-      var parm2 = new PR_PARM_PRAPI_GETIMAGE_V();
-      parm2.Page = 0;
-      parm2.Light = 0;
-      parm2.Type = 2;
-      parm2 = (PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call((int)ApiCallCodes.GetImageV, parm2);
-      using (var img_V = new Variant(parm2.Img))
+      var param = new PR_PARM_PRAPI_GETIMAGE_V();
+      param.Page = 0;
+      param.Light = 0;
+      param.Type = (int)ImageType.Preview;
+      param = (PR_PARM_PRAPI_GETIMAGE_V)ApiHandle.Call((int)ApiCallCodes.GetImageV, param);
+      using (var img_V = new Variant(param.Img))
         return img.FromVariant(img_V);
     }
 
@@ -111,9 +111,9 @@ namespace Pr22
       var doc = new PR_PARM_PRAPI_GETDOCUMENTROOT_V();
       doc.Document._variant = default(IntPtr);
       doc = (PR_PARM_PRAPI_GETDOCUMENTROOT_V)this.ApiHandle.Call((int)ApiCallCodes.GetDocRootV, doc);
-      var pagevar1 = new Variant(doc.Document).GetChild((int)VariantId.PageList, 0)[pageindex];
+      var pagevar = new Variant(doc.Document).GetChild((int)VariantId.PageList, 0)[pageindex];
 
-      return new Page(this.ApiHandle, pageindex, pagevar1);
+      return new Page(this.ApiHandle, pageindex, pagevar);
     }
 
     public TaskControl StartScanning( DocScannerTask task, PagePosition pos )

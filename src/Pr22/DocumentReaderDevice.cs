@@ -463,7 +463,7 @@ namespace Pr22
 			}
 		}
 
-		private delegate void ef(int eventid, int param1, int param2, IntPtr data);
+		private delegate void EventCallback(int eventid, int param1, int param2, IntPtr data);
 		private Delegate EventDelegate;
 
 		#endregion API handling
@@ -509,7 +509,7 @@ namespace Pr22
 			ApiHandle.SetProperty("async_callback", "1");
 
 			// Set up the event function
-			SetEventFunction(new ef(EventFunc));
+			SetEventFunction(new EventCallback(EventFunc));
 
 			CardforRfThread = null;
 		}

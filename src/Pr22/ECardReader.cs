@@ -50,7 +50,7 @@ using Exceptions;
 
       ~Information() {
 	try {
-	  Info.Leave();;
+	  Info.Leave();
 	} 
 	catch(Exception) {}
       }

@@ -76,7 +76,7 @@ namespace Pr22
 			{
 				Position = (int)position,
 				Smode = (int)mode,
-				Type = 3
+				Type = (int)ImageType.Finger
 			};
 			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call((int)FpsApiCallCodes.GetImageV, pp);
 			var img = new Variant(pp.Img);
@@ -104,7 +104,7 @@ namespace Pr22
 			{
 				Position = 0,
 				Smode = 0,
-				Type = 2
+				Type = (int)ImageType.Preview
 			};
 			pp = (PR_PARM_FPS_GETIMAGEV)ApiHandle.Call((int)FpsApiCallCodes.GetImageV, pp);
 			using (var v = new Variant(pp.Img))

@@ -15,7 +15,7 @@ namespace Pr22
 
         private Peripherals _Device;
         private FingerScanner _Scanner;
-		delegate void ef(int eventid,int param1,int param2,IntPtr data);
+		delegate void EventCallback(int eventid,int param1,int param2,IntPtr data);
 		
 		private Delegate EventDelegate;
 		
@@ -239,7 +239,7 @@ namespace Pr22
 			ApiHandle.SetProperty("sdk",GetType().Assembly.GetName().Version+" [.NET]");
 			ApiHandle.SetIntProperty("event_filter",event_filter);
 			ApiHandle.SetProperty("async_callback","1");
-            SetEventFunction(new ef(EventFunc));
+            SetEventFunction(new EventCallback(EventFunc));
 		}
 		
 		/// <summary>
@@ -262,9 +262,9 @@ namespace Pr22
 				pnt = System.Runtime.InteropServices.Marshal.ReadIntPtr(GetDeviceListParm.Devices, i * System.IntPtr.Size);
 				d.Add(Prins.SysString.ReadString(pnt));
             }
-			Prins.GX_PARM_GLOBALREALLOC ParmGlobalRealloc6 = default(Prins.GX_PARM_GLOBALREALLOC);
-			ParmGlobalRealloc6.Buffer = GetDeviceListParm.Devices; ParmGlobalRealloc6.Size = 0;
-			Prins.GX_CALL.CallDirect(268566528, ParmGlobalRealloc6);
+			Prins.GX_PARM_GLOBALREALLOC ParmGlobalRealloc = default(Prins.GX_PARM_GLOBALREALLOC);
+			ParmGlobalRealloc.Buffer = GetDeviceListParm.Devices; ParmGlobalRealloc.Size = 0;
+			Prins.GX_CALL.CallDirect(268566528, ParmGlobalRealloc);
             ApiHandle.Close();
             return d;
         }

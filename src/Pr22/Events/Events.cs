@@ -138,9 +138,9 @@ namespace Pr22.Events
   {
     public int part;
 
-    public UpdateEventArgs( int param1 )
+    public UpdateEventArgs( int part )
     {
-      this.part = param1;
+      this.part = part;
     }
   }
 }

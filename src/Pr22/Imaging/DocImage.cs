@@ -171,14 +171,14 @@ namespace Pr22.Imaging
 		/// <param name="readingParams">Object with reading operations and their parameters.</param>
 		public Document ReadField(Variant readingParams)
 		{
-			Prins.PR_PARM_PRAPI_GETOCR_V Parm3 = default(Prins.PR_PARM_PRAPI_GETOCR_V);
-			Parm3.Light = (int)Light;
-			Parm3.Page = PageNumber;
-			Parm3.Type = (int)Type;
-			Parm3.Doc._variant = IntPtr.Zero;
-			Parm3.Params = readingParams._variant;
-			Parm3 = (Prins.PR_PARM_PRAPI_GETOCR_V)ApiHandle.Call((int)ApiCallCodes.GetOCRV, Parm3);
-			return new Processing.Document(ApiHandle, new Util.Variant(Parm3.Doc));
+			Prins.PR_PARM_PRAPI_GETOCR_V ReadFieldParm = default(Prins.PR_PARM_PRAPI_GETOCR_V);
+			ReadFieldParm.Light = (int)Light;
+			ReadFieldParm.Page = PageNumber;
+			ReadFieldParm.Type = (int)Type;
+			ReadFieldParm.Doc._variant = IntPtr.Zero;
+			ReadFieldParm.Params = readingParams._variant;
+			ReadFieldParm = (Prins.PR_PARM_PRAPI_GETOCR_V)ApiHandle.Call((int)ApiCallCodes.GetOCRV, ReadFieldParm);
+			return new Processing.Document(ApiHandle, new Util.Variant(ReadFieldParm.Doc));
 		}
 	}
 }
