@@ -175,7 +175,7 @@ namespace Pr22
         var func = new PR_PARM_PRAPI_GETDEVICEINFO();
         func.DevInfo._variant = default(IntPtr);
         func = (PR_PARM_PRAPI_GETDEVICEINFO)this.ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, func);
-        this.Info = new Variant(func.DevInfo).GetItemByPath("L/V=" + 1);
+        this.Info = new Variant(func.DevInfo).GetItemByPath("L/V=1");
       }
 
       public void Dispose()
@@ -209,7 +209,7 @@ namespace Pr22
       public string GetVersion( char component )
       {
         try {
-          return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById((int)component)).ToString();
+          return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById(component)).ToString();
         }
         catch (General) {
           return "-";

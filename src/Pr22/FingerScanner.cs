@@ -179,7 +179,7 @@ namespace Pr22
 				ApiHandle = handle;
 				var pp = new PR_PARM_PRAPI_GETDEVICEINFO {DevInfo = {_variant = IntPtr.Zero}};
 				pp = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, pp);
-				Info = new Variant(pp.DevInfo).GetItemByPath("L/V=" + 1);
+				Info = new Variant(pp.DevInfo).GetItemByPath("L/V=1");
 			}
 
 			/// <summary>
@@ -216,7 +216,7 @@ namespace Pr22
 			{
 				try
 				{
-					return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById((int)component)).
+					return Info.GetChild((int)VariantId.Version, 0).GetListItem(VariantPos.ById(component)).
 						ToString();
 				}
 				catch (General)

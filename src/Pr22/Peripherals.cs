@@ -108,12 +108,12 @@ namespace Pr22
 			internal Information(gxModule handle)
 			{
 				PR_PARM_PRAPI_GETDEVICEINFO GDI = new PR_PARM_PRAPI_GETDEVICEINFO();
-				GDI.DevInfo._variant = (IntPtr)0;
+				GDI.DevInfo._variant = IntPtr.Zero;
 				GDI = (PR_PARM_PRAPI_GETDEVICEINFO)handle.Call((int)CommonCallCodes.GetDeviceInfo, GDI);
 
 				Variant Data = new Variant(GDI.DevInfo);
 				DeviceName = Data[0].ToString();
-				Info = Data.GetItemByPath("L/V=" + 0);
+				Info = Data.GetItemByPath("L/V=0");
 			}
 
 			public void Dispose()

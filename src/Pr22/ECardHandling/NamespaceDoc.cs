@@ -1,7 +1,3 @@
-using System.Runtime.CompilerServices;
-using Pr22.Prins;
-using Pr22.Util;
-
 namespace Pr22.ECardHandling
 {
 	/// <summary>
@@ -11,6 +7,5 @@ namespace Pr22.ECardHandling
 	///     eCard Access and Management.
 	///     Working with data groups and membory.
 	/// </remarks>
-	[CompilerGenerated]
 	class NamespaceDoc { }
 }

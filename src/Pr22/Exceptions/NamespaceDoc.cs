@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using Pr22.Prins;
-
 namespace Pr22.Exceptions
 {
 	/// <summary>
@@ -10,6 +7,5 @@ namespace Pr22.Exceptions
 	///     If a method fails, an exception is thrown.
 	///     Every exception class represents an error code.
 	/// </remarks>
-	[CompilerGenerated]
 	class NamespaceDoc { }
 }

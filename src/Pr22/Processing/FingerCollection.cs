@@ -76,7 +76,7 @@ namespace Pr22.Processing
                 if (format == FileFormat.FingerMinutiaRecord)
                     p = (PR_PARM_FPS_FINGERCOLLECTIONTOMEM)apiHandle.Call(
                         CmdFingerCollectionToMemFmr, p);
-                int length = (int)Marshal.ReadInt32(p.buflen);
+                int length = Marshal.ReadInt32(p.buflen);
                 raw = new byte[length];
                 Marshal.Copy(Marshal.ReadIntPtr(p.buffer), raw, 0, length);
             }

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace Pr22.Task
 {
 	/// <summary>
@@ -8,6 +6,5 @@ namespace Pr22.Task
 	/// <remarks>
 	///     Pattern for the multibio tasks of a reader.
 	/// </remarks>
-	[CompilerGenerated]
 	class NamespaceDoc { }
 }
