@@ -55,6 +55,14 @@ internal class SysString : IDisposable
         return encoding.GetString(bytes);
     }
 
+    /// <summary>
+    ///     The number of native characters of a string, without the terminating zero.
+    /// </summary>
+    public static int CharCount(string str)
+    {
+        return encoding.GetByteCount(str) / charSize;
+    }
+
     public override string ToString()
     {
         return ReadString(indata);

@@ -25,7 +25,7 @@ namespace Pr22.Util
 
 			using (SysString pData = new SysString(data))
 			{
-				Create(id, name, Types.Unicode, (SysString.isLinux ? System.Text.Encoding.UTF32.GetByteCount(data) / 4 : data.Length) + 1, pData, 1);
+				Create(id, name, Types.Unicode, SysString.CharCount(data) + 1, pData, 1);
 			}
 
 			return this;
@@ -88,7 +88,7 @@ namespace Pr22.Util
 
 			using (SysString pData = new SysString(data))
 			{
-				Update(Types.Unicode, (SysString.isLinux ? System.Text.Encoding.UTF32.GetByteCount(data) / 4 : data.Length) + 1, pData, 1);
+				Update(Types.Unicode, SysString.CharCount(data) + 1, pData, 1);
 			}
 
 			return this;
