@@ -57,6 +57,11 @@ namespace Pr22.Tests
         {
             CardFolder();
             TestDevices.Device("PR-NoCards");
+            using (var pr = new DocumentReaderDevice())
+            {
+                Assert.ThrowsAny<General>(() => pr.Readers);
+                Assert.ThrowsAny<General>(() => pr.Readers);   // a failed query caches no empty list
+            }
             using (var pr = new DocumentReaderDevice().UseDevice("PR-NoCards"))
                 Assert.Empty(pr.Readers);
             using (var pr = new DocumentReaderDevice().UseDevice(Device))

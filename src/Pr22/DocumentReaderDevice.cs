@@ -796,13 +796,12 @@ namespace Pr22
 				// Read the device info, and initialize all readers
 				if (_Readers == null)
 				{
-					_Readers = new List<ECardReader>();
-
 					PR_PARM_PRAPI_GETDEVICEINFO parms = default(PR_PARM_PRAPI_GETDEVICEINFO);
 					parms.DevInfo._variant = IntPtr.Zero;
 					parms = (PR_PARM_PRAPI_GETDEVICEINFO)ApiHandle.Call((int)CommonCallCodes.GetDeviceInfo, parms);
 
 					Variant root = new Variant(parms.DevInfo)[0];
+					_Readers = new List<ECardReader>();
 
 					for (int i = 0; i < root.NChildren; ++i)
 					{
