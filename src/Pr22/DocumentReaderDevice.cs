@@ -862,9 +862,12 @@ namespace Pr22
 					catch (InvalidParameter)
 					{
 					}
-					ApiHandle.Close();
-					GC.SuppressFinalize(this);
-					Disposed = true;
+					finally
+					{
+						ApiHandle.Close();
+						GC.SuppressFinalize(this);
+						Disposed = true;
+					}
 				}
 			}
 		}

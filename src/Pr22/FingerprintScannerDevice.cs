@@ -38,9 +38,11 @@ namespace Pr22
 						Close();
 					}
 					catch (Exceptions.InvalidParameter) {}
-					ApiHandle.Close();
-					GC.SuppressFinalize(this);
-					Disposed = true;
+					finally {
+						ApiHandle.Close();
+						GC.SuppressFinalize(this);
+						Disposed = true;
+					}
 				}
         }
 		
