@@ -553,8 +553,15 @@ namespace Pr22
 			ddl.DevicesCount = 0;
 
 			gxModule api = new gxModule("prapi", "default");
-			ddl = (PR_PARM_PRAPI_GETDEVICELIST)api.Call((int)CommonCallCodes.GetDeviceList, ddl);
-			s.Dispose();
+			try
+			{
+				ddl = (PR_PARM_PRAPI_GETDEVICELIST)api.Call((int)CommonCallCodes.GetDeviceList, ddl);
+			}
+			finally
+			{
+				s.Dispose();
+				api.Close();
+			}
 
 			// now copy the data
 			for (int i = 0; i < ddl.DevicesCount; ++i)
@@ -568,8 +575,6 @@ namespace Pr22
 			rl.Buffer = ddl.Devices;
 			rl.Size = 0;
 			GX_CALL.CallDirect(PT_PARM_GX_GLOBALREALLOC, rl);
-
-			api.Close();
 
 			return l;
 		}

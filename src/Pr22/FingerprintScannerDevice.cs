@@ -256,8 +256,8 @@ namespace Pr22
 			Prins.SysString devtype = new Prins.SysString("FPS");
 			GetDeviceListParm.Filter = devtype; GetDeviceListParm.Devices = IntPtr.Zero; GetDeviceListParm.DevicesCount = 0;
 			Prins.gxModule ApiHandle = new Prins.gxModule("prapi","default");
-            GetDeviceListParm = (Prins.PR_PARM_PRAPI_GETDEVICELIST)ApiHandle.Call((int)Prins.CommonCallCodes.GetDeviceList, GetDeviceListParm);
-			devtype.Dispose();
+			try { GetDeviceListParm = (Prins.PR_PARM_PRAPI_GETDEVICELIST)ApiHandle.Call((int)Prins.CommonCallCodes.GetDeviceList, GetDeviceListParm); }
+			finally { devtype.Dispose(); ApiHandle.Close(); }
 			IntPtr pnt;
             for (int i = 0; i < GetDeviceListParm.DevicesCount; i++)
             {
@@ -267,7 +267,6 @@ namespace Pr22
 			Prins.GX_PARM_GLOBALREALLOC ParmGlobalRealloc = default(Prins.GX_PARM_GLOBALREALLOC);
 			ParmGlobalRealloc.Buffer = GetDeviceListParm.Devices; ParmGlobalRealloc.Size = 0;
 			Prins.GX_CALL.CallDirect(268566528, ParmGlobalRealloc);
-            ApiHandle.Close();
             return d;
         }
 		/// <summary>
