@@ -218,7 +218,9 @@ namespace Pr22.Tests
                     Assert.Equal((InfraMark.ToArgb(), Color.Gray.ToArgb()), (bm.GetPixel(1, 2).ToArgb(), bm.GetPixel(10, 10).ToArgb()));
                 Assert.Equal(InfraMark.ToArgb(), Marker(infra.DocView().GetImage()).ToArgb());
                 Assert.Equal(InfraMark.ToArgb(), Marker(infra.ToPage().Select(Light.Infra).GetImage()).ToArgb());
+                var replaced = first.ImageList;
                 Assert.Throws<EntryNotFound>(() => first.Del(Light.White).Select(Light.White));
+                Assert.False(replaced.IsValid());   // Del released the list it replaced
 
                 sc.Scan(Lights(Light.All).Del(Light.White), PagePosition.Next);
                 Assert.Equal("1", dev.GetProperty("act_page"));

@@ -48,6 +48,7 @@ using Util;
 		if(ImageList[i].GetChild((int)VariantId.Light,0).ToInt()!=(int)light)
 		  img.AddListItem(ImageList[i]);
 
+      ImageList.Leave();
       ImageList=img;
       return this;
     }
